@@ -886,7 +886,7 @@ namespace Ralrozo.Win.SqlDataToScript
 			if (e.Node.Parent != null && e.Node.Parent.Parent != null)
 			{
 				m_oSelectedTableNode = e.Node;
-				if (m_oScriptOption.MakeScript == MakeScriptAt.Always)
+				if (m_oScriptOption.MakeScript == MakeScriptEnum.MakeWhenSelectTable)
 					MakeScript();
 			}
 				
