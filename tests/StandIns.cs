@@ -61,7 +61,8 @@ namespace Ralrozo.Tests
 		/// <summary>Writes a small program with the given name and version into the site's folder.</summary>
 		public static string Publish(string name, string version)
 		{
-			AssemblyBuilder assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(name) { Version = new Version(version) }, AssemblyBuilderAccess.Save, Folder);
+			// The file takes the name; the assembly gets its own, apart from those loaded here.
+			AssemblyBuilder assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Published" + Guid.NewGuid().ToString("N")) { Version = new Version(version) }, AssemblyBuilderAccess.Save, Folder);
 			TypeBuilder type = assembly.DefineDynamicModule(name, name + ".exe").DefineType("Program");
 			MethodBuilder main = type.DefineMethod("Main", MethodAttributes.Static | MethodAttributes.Public, typeof(void), Type.EmptyTypes);
 			main.GetILGenerator().Emit(OpCodes.Ret);
