@@ -387,9 +387,11 @@ sealed class Session
 	static readonly Regex Use = new Regex(@"^use\s+(?:\[((?:[^\]]|\]\])+)\]|(\S+))$", RegexOptions.IgnoreCase);
 
 	// Runs a batch statement by statement, each ending in a DONE (doneToken) with the MORE bit;
-	// the caller writes the closing DONE. False after an error, which ends the batch.
+	// the caller writes the closing DONE. False after an error, which ends the batch and, as a
+	// batch that does not compile, leaves FMTONLY as it was.
 	bool Batch(string sql, List<SqliteParameter> parameters, Tds w, int doneToken)
 	{
+		bool fmtOnly = m_bFmtOnly;
 		foreach (string statement in Statements(sql))
 			foreach (string part in SetOption.Split(statement))
 			{
@@ -410,6 +412,7 @@ sealed class Session
 					if (database == null)
 					{
 						w.Error(911, 1, 16, "Database '" + requested + "' does not exist. Make sure that the name is entered correctly.");
+						m_bFmtOnly = fmtOnly;
 						return false;
 					}
 					Connection(database);
@@ -425,6 +428,7 @@ sealed class Session
 					catch (SqliteException e)
 					{
 						w.Error(50000, 1, 16, e.Message);
+						m_bFmtOnly = fmtOnly;
 						return false;
 					}
 				}
