@@ -118,6 +118,13 @@ namespace Ralrozo.Tests
 			Assert.Equal(new[] { "Archive", "Shop", "master" }, root.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
 			Assert.Equal(new[] { "Customers", "Orders", "Returns" }, Node(main, "Shop").Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
 			Assert.Equal("连接数据库服务器、获取库表信息完成！", Status(main));
+
+			// A database that could not be read leaves a message that a click on the status bar shows.
+			main.GetType().GetField("m_oApplicationMessage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(main, "检索数据库 X 中的表信息失败");
+			StatusBar status = Ui.Get<StatusBar>(main, "StatusMain");
+			Ui.AnswerMessageBox(DialogResult.OK, m_oMessages);
+			Ui.Call(main, "StatusMain_PanelClick", status, new StatusBarPanelClickEventArgs(status.Panels[0], MouseButtons.Left, 1, 0, 0));
+			Assert.Equal(new[] { "检索数据库 X 中的表信息失败" }, m_oMessages);
 		}
 
 		[Fact]
