@@ -31,7 +31,7 @@ namespace Ralrozo.Tests
 			timer.Tick += (s, e) =>
 			{
 				Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == typeName && f.Visible);
-				if (form == null || !timer.Enabled)
+				if (form == null)
 					return;
 				timer.Stop();
 				Timers.Remove(timer);
