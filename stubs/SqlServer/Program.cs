@@ -154,7 +154,7 @@ sealed class Tds
 		EnvChange(1, Encoding.Unicode.GetBytes(newName), Encoding.Unicode.GetBytes(oldName), newName.Length, oldName.Length);
 }
 
-enum Kind { Int, BigInt, Bit, Float, DateTime, NVarChar }
+enum Kind { Int, BigInt, Bit, Float, DateTime, NVarChar, VarBinary }
 
 sealed class Session
 {
@@ -512,6 +512,7 @@ sealed class Session
 						case Kind.Bit: w.Byte(0x68); w.Byte(1); break;
 						case Kind.Float: w.Byte(0x6D); w.Byte(8); break;
 						case Kind.DateTime: w.Byte(0x6F); w.Byte(8); break;
+						case Kind.VarBinary: w.Byte(0xA5); w.UShort(8000); break;
 						default: w.Byte(0xE7); w.UShort(plp[i] ? 0xFFFF : 8000); w.Bytes(Tds.Collation); break;
 					}
 					w.BVarChar(reader.GetName(i));
@@ -531,6 +532,8 @@ sealed class Session
 	static Kind KindOf(string declared)
 	{
 		string d = (declared ?? "").ToLowerInvariant();
+		if (d.Contains("binary") || d.Contains("blob") || d.Contains("image"))
+			return Kind.VarBinary;
 		if (d.Contains("bigint"))
 			return Kind.BigInt;
 		if (d.Contains("bit") || d.Contains("bool"))
@@ -571,6 +574,10 @@ sealed class Session
 				if (value is string s && DateTime.TryParse(s, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime t))
 					result = t;
 				break;
+			case Kind.VarBinary:
+				if (value is byte[] data && data.Length <= 8000)
+					result = data;
+				break;
 			default:
 				result = value is byte[] bytes ? "0x" + Convert.ToHexString(bytes)
 					: value is double d ? d.ToString("R", System.Globalization.CultureInfo.InvariantCulture)
@@ -585,9 +592,9 @@ sealed class Session
 	static void WriteValue(Tds w, Kind kind, bool plp, object value)
 	{
 		TryConvert(kind, value, out object v);
-		if (kind == Kind.NVarChar)
+		if (kind == Kind.NVarChar || kind == Kind.VarBinary)
 		{
-			byte[] text = v == null ? null : Encoding.Unicode.GetBytes((string)v);
+			byte[] text = v == null ? null : v as byte[] ?? Encoding.Unicode.GetBytes((string)v);
 			if (!plp)
 			{
 				w.UShort(text == null ? 0xFFFF : text.Length);
