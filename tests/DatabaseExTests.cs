@@ -89,6 +89,24 @@ namespace Ralrozo.Tests
 			}
 		}
 
+		[Fact]
+		public void AFailedCommitIsStoredAndEndsTheTransaction()
+		{
+			using (IDatabaseExec exec = DBExecFactory.Create(OdbcConnectionString(), "odbc"))
+			{
+				Assert.True(exec.Open());
+				exec.ExecNoneQuery("PRAGMA foreign_keys = ON");
+				exec.ExecNoneQuery("CREATE TABLE P (Id INT PRIMARY KEY)");
+				exec.ExecNoneQuery("CREATE TABLE C (PId INT REFERENCES P (Id) DEFERRABLE INITIALLY DEFERRED)");
+				Assert.True(exec.BeginTrans());
+				Assert.Equal(1, exec.ExecNoneQuery("INSERT INTO C VALUES (1)"));
+				// The missing parent is found only at the commit.
+				Assert.False(exec.CommitTrans());
+				Assert.NotNull(exec.LastException);
+				Assert.Equal(-1, exec.TransactionErrorCount);
+			}
+		}
+
 		[Theory, InlineData("sql"), InlineData("odbc")]
 		public void FailuresAreStoredRaisedAndSignalled(string kind)
 		{
@@ -140,6 +158,18 @@ namespace Ralrozo.Tests
 		}
 
 		[Theory, InlineData("sql"), InlineData("odbc")]
+		public void AnExecBuiltWithoutAStringClosesTheConnectionItMade(string kind)
+		{
+			using (IDatabaseExec exec = kind == "sql" ? (IDatabaseExec)new SqlExec() : new OdbcExec())
+			{
+				exec.ConnectionString = ConnectionString(kind);
+				Assert.True(exec.Open());
+				Assert.True(exec.Close());
+				Assert.Equal(ConnectionState.Closed, exec.Connection.State);
+			}
+		}
+
+		[Theory, InlineData("sql"), InlineData("odbc")]
 		public void ParametersSchemaAndPaging(string kind)
 		{
 			using (IDatabaseExec exec = Open(kind, out string table))
@@ -157,6 +187,8 @@ namespace Ralrozo.Tests
 				Assert.Equal("nine", exec.ExecScalar("SELECT Name FROM " + table + " WHERE Id = " + marks.Split(',')[0] + " AND Name = " + marks.Split(',')[1]));
 				exec.Parameters.Clear();
 
+				// A caller may read the adapter before asking for a schema.
+				Assert.NotNull(exec.DataAdapter);
 				DataTable[] schema = exec.ExecSchema(new DataSet(), SchemaType.Source, "SELECT * FROM " + table);
 				Assert.Equal(new[] { "Id", "Name" }, schema.Single().Columns.Cast<DataColumn>().Select(c => c.ColumnName));
 				Assert.Equal(0, schema.Single().Rows.Count);

@@ -17,7 +17,7 @@ namespace Ralrozo.Tests
 		[Fact]
 		public void ValuesAreFormattedForSql()
 		{
-			Assert.Equal(new[] { "null", "1", "0", "'2005-01-02 17:45:30'", "'O''Brien'", "'42'", "'张三'" },
+			Assert.Equal(new[] { "null", "1", "0", "'2005-01-02 17:45:30.123'", "'O''Brien'", "'42'", "'张三'" },
 				ColumnValueFormatUtility.FormatSqlValuesFromArray(new object[] { DBNull.Value, true, false, new DateTime(2005, 1, 2, 17, 45, 30, 123), "O'Brien", 42, "张三" }));
 			Assert.Empty(ColumnValueFormatUtility.FormatSqlValuesFromArray(new object[0]));
 		}
@@ -77,6 +77,21 @@ namespace Ralrozo.Tests
 				CancelEventArgs ok = new CancelEventArgs(true);
 				Ui.Call(form, "TxtConfirmRowCount_Validating", count, ok);
 				Assert.False(ok.Cancel);
+
+				// A click on Cancel closes the dialog whatever the box holds.
+				messages.Clear();
+				count.Text = "abc";
+				Ui.AnswerMessageBox(DialogResult.OK, messages);
+				Ui.Answer("FormOptions", f =>
+				{
+					count.Focus();
+					Ui.Get<Button>(f, "BtnCancel").Focus();
+					Ui.Get<Button>(f, "BtnCancel").PerformClick();
+					if (f.DialogResult == DialogResult.None)
+						f.DialogResult = DialogResult.Abort;
+				});
+				Assert.Equal(DialogResult.Cancel, form.ShowDialog());
+				Assert.Empty(messages);
 			}
 		}
 

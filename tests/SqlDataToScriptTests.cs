@@ -143,8 +143,8 @@ namespace Ralrozo.Tests
 			FormMain main = Connect();
 			Assert.Equal(
 				"SET IDENTITY_INSERT [Customers] ON\n" +
-				"Insert Into [Customers] ([Id],[Name],[City],[Joined],[Active],[Credit]) Values('1','O''Brien','Dublin','2004-11-30 08:15:00',1,'1250.5')\n" +
-				"Insert Into [Customers] ([Id],[Name],[City],[Joined],[Active],[Credit]) Values('2','张三','北京','2005-01-02 17:45:30',0,'99.75')\n" +
+				"Insert Into [Customers] ([Id],[Name],[City],[Joined],[Active],[Credit]) Values('1','O''Brien','Dublin','2004-11-30 08:15:00.000',1,'1250.5')\n" +
+				"Insert Into [Customers] ([Id],[Name],[City],[Joined],[Active],[Credit]) Values('2','张三','北京','2005-01-02 17:45:30.000',0,'99.75')\n" +
 				"Insert Into [Customers] ([Id],[Name],[City],[Joined],[Active],[Credit]) Values('3','Smith',null,null,1,null)\n" +
 				"SET IDENTITY_INSERT [Customers] OFF\n", Script(main, "Shop", "Customers"));
 			Assert.Equal("生成 SQL 脚本成功！", Status(main));
@@ -186,7 +186,7 @@ namespace Ralrozo.Tests
 		{
 			FormMain main = Connect();
 			SqlConnection connection = Ui.Get<Ralrozo.Utility.DatabaseEx.SqlExec>(main, "m_oDBExec").Connection;
-			Assert.Contains("Values('1','It''s archived','2003-06-01 00:00:00')", Script(main, "Archive", "Notes"));
+			Assert.Contains("Values('1','It''s archived','2003-06-01 00:00:00.000',0xCAFE00)", Script(main, "Archive", "Notes"));
 			Assert.Equal("Archive", connection.Database);
 			Assert.DoesNotContain("IDENTITY_INSERT", Script(main, "Shop", "Orders"));
 			Assert.Equal("Shop", connection.Database);
@@ -209,7 +209,10 @@ namespace Ralrozo.Tests
 			Assert.Equal("库表中数据过多，操作已取消！", Status(main));
 
 			Options(main).ConfirmWhenOverRowCount = false;
+			// Esc pressed while idle is forgotten; one pressed during the run is read at the next
+			// 250-row checkpoint.
 			Ui.Call(main, "FormMain_KeyDown", main, new KeyEventArgs(Keys.Escape));
+			main.BeginInvoke(new MethodInvoker(() => Ui.Call(main, "FormMain_KeyDown", main, new KeyEventArgs(Keys.Escape))));
 			Assert.Equal(250, Script(main, "master", "Big").Split('\n').Count(l => l.StartsWith("Insert Into [Big]")));
 			Assert.Equal("生成 250 行脚本时取消了本次任务！", Status(main));
 		}
@@ -306,6 +309,20 @@ namespace Ralrozo.Tests
 			Ui.Answer("AboutApp", about => { again = true; ((AboutApp)about).BtnOK.PerformClick(); });
 			Ui.Raise(main, "NotiCMHelpAbout_Click");
 			Assert.True(again);
+		}
+
+		[Fact]
+		public void LineNumbersFollowTheEditorsLines()
+		{
+			FormMain main = Start(null, cancel: true);
+			NumberedRichTextBox numbered = Ui.Get<NumberedRichTextBox>(main, "NumberedRichText");
+			RichTextBox editor = numbered.RichTextBoxMain;
+			editor.Text = String.Join("\n", Enumerable.Range(1, 30));
+			using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(40, editor.Height))
+			using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bitmap))
+				Ui.Call(numbered, "PnlNumber_Paint", null, new PaintEventArgs(graphics, new System.Drawing.Rectangle(0, 0, 40, editor.Height)));
+			int pitch = editor.GetPositionFromCharIndex(editor.GetFirstCharIndexFromLine(10)).Y - editor.GetPositionFromCharIndex(0).Y;
+			Assert.Equal(pitch, 10 * Ui.Get<LineNumberInfo>(numbered, "m_oLineNumberInfo").FontHeight);
 		}
 
 		[Fact]

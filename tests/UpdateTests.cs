@@ -54,11 +54,23 @@ namespace Ralrozo.Tests
 		{
 			using (Ralrozo.Win.SqlDataToScript.FormMain main = new Ralrozo.Win.SqlDataToScript.FormMain())
 			{
-				MenuItem item = new MenuItem { Enabled = false };
+				Ui.Answer("FormLogin", login => Ui.Get<Button>(login, "BtnCancel").PerformClick());
+				main.Show();
+				MenuItem item = new MenuItem();
 				string file = UpdateSiteStandIn.Publish("SqlDataToScript", "1.1.0.0");
 				File.SetLastWriteTime(file, new DateTime(2026, 5, 6));
-				Ui.AnswerMessageBox(DialogResult.Cancel, m_oMessages);
-				Ui.Call(main, "TimerCallBack", item);
+				bool formThread = false;
+				Ui.Answer("MessageBoxForm", box =>
+				{
+					formThread = !box.InvokeRequired;
+					m_oMessages.Add(Ui.Get<string>(box, "msgbox_text"));
+					box.DialogResult = DialogResult.Cancel;
+				});
+				// The menu runs the check on a thread-pool timer; its message box opens on the form's thread.
+				Ui.Raise(main, "MMHelpCheckUpdate_Click", item);
+				Assert.False(item.Enabled);
+				Ui.Pump(() => item.Enabled);
+				Assert.True(formThread);
 				Assert.Equal("检测到新版本：\r\n\r\n\t版 本 号：1.1.0\r\n\t文件大小：" + (new FileInfo(file).Length / 1024d).ToString("0.0 KB")
 					+ "\r\n\t发布时间：2026-05-06\r\n\r\n点击“确定”立即下载新版本！", m_oMessages[0]);
 				Assert.True(item.Enabled);
@@ -111,6 +123,28 @@ namespace Ralrozo.Tests
 		}
 
 		[Fact]
+		public void ProgressBarFillsItsShareOfTheRange()
+		{
+			using (ProgressBarEx bar = new ProgressBarEx { Size = new System.Drawing.Size(110, 20), StepDistance = 0 })
+			using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(110, 20))
+			using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bitmap))
+			{
+				PaintEventArgs paint = new PaintEventArgs(graphics, new System.Drawing.Rectangle(0, 0, 110, 20));
+				bar.Maximum = 150;
+				bar.Mininum = 50;
+				bar.Value = 100;
+				Ui.Call(bar, "OnPaint", paint);
+				Assert.NotEqual(bar.BackColor.ToArgb(), bitmap.GetPixel(30, 10).ToArgb());
+				Assert.Equal(bar.BackColor.ToArgb(), bitmap.GetPixel(80, 10).ToArgb());
+				// An empty range draws an empty bar.
+				bar.Value = 50;
+				bar.Maximum = 50;
+				Ui.Call(bar, "OnPaint", paint);
+				Assert.Equal(bar.BackColor.ToArgb(), bitmap.GetPixel(30, 10).ToArgb());
+			}
+		}
+
+		[Fact]
 		public void SnapBuildsTheQueryFromValueAndReportsFailures()
 		{
 			HttpListener listener = new HttpListener();
@@ -126,7 +160,7 @@ namespace Ralrozo.Tests
 				for (int i = 0; i < 2; i++)
 				{
 					HttpListenerContext context = listener.GetContext();
-					requests.Add(context.Request.HttpMethod + " " + context.Request.RawUrl + " " + new StreamReader(context.Request.InputStream).ReadToEnd());
+					requests.Add(context.Request.HttpMethod + " " + context.Request.RawUrl + " " + new StreamReader(context.Request.InputStream).ReadToEnd() + " " + context.Request.Headers["Cookie"]);
 					byte[] reply = Encoding.ASCII.GetBytes("hello");
 					context.Response.OutputStream.Write(reply, 0, reply.Length);
 					context.Response.Close();
@@ -139,6 +173,7 @@ namespace Ralrozo.Tests
 			WebSnapHelper get = new WebSnapHelper("http://127.0.0.1:" + port + "/q?x=1", (s, e) => called = true) { ContentEncoding = Encoding.UTF8 };
 			get.Value.Add("a b", "中");
 			get.Value.Add("k", "v");
+			get.Cookie.Add("sid", "7");
 			get.DataArrive += (s, e) => data.AddRange(e);
 			get.DataComplete += (s, e) => completed = true;
 			get.Snap();
@@ -151,7 +186,7 @@ namespace Ralrozo.Tests
 			post.Snap();
 			server.Join();
 			listener.Stop();
-			Assert.Equal(new[] { "GET /q?x=1&a+b=%E4%B8%AD&k=v ", "POST /p k=v+w" }, requests);
+			Assert.Equal(new[] { "GET /q?x=1&a+b=%E4%B8%AD&k=v  sid=7", "POST /p k=v+w " }, requests);
 
 			Exception failure = null;
 			completed = called = false;

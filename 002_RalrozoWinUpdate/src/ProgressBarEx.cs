@@ -48,6 +48,8 @@ namespace Ralrozo.Win.Update
 		{
 			if(disposing)
 			{
+				if( m_oBufferBmp != null )
+					m_oBufferBmp.Dispose ();
 			}
 			base.Dispose (disposing);
 		}
@@ -336,7 +338,7 @@ namespace Ralrozo.Win.Update
 			}
 			set
 			{
-				if ( m_iBorderWidth < 0)
+				if ( value < 0)
 					throw new ArgumentException("边框宽度不得小于0。","BorderWidth");
 				if ( m_iBorderWidth != value )
 				{
@@ -453,11 +455,11 @@ namespace Ralrozo.Win.Update
 				oGraphics.CompositingQuality = CompositingQuality.HighQuality;
 				oGraphics.Clear(this.BackColor);
 				if ( m_iBorderWidth > 0 )
-					oGraphics.DrawRectangle(new Pen(this.BorderColor,this.m_iBorderWidth), this.m_iBorderWidth/2, this.m_iBorderWidth/2, Math.Max(0, this.Width - this.m_iBorderWidth), Math.Max(0, this.Height - this.m_iBorderWidth));
+					using (Pen oPen = new Pen(this.BorderColor,this.m_iBorderWidth)) oGraphics.DrawRectangle(oPen, this.m_iBorderWidth/2, this.m_iBorderWidth/2, Math.Max(0, this.Width - this.m_iBorderWidth), Math.Max(0, this.Height - this.m_iBorderWidth));
 				if ( this.Width > 2 * this.m_iBorderWidth && this.Height > 2 * this.m_iBorderWidth )
 				{
 					if ( this.BackgroundImage != null )
-						oGraphics.FillRectangle(new TextureBrush(this.BackgroundImage,WrapMode.TileFlipXY), this.m_iBorderWidth, this.m_iBorderWidth, this.Width - 2 * this.m_iBorderWidth, this.Height - 2 * this.m_iBorderWidth);
+						using (TextureBrush oBackBrush = new TextureBrush(this.BackgroundImage,WrapMode.TileFlipXY)) oGraphics.FillRectangle(oBackBrush, this.m_iBorderWidth, this.m_iBorderWidth, this.Width - 2 * this.m_iBorderWidth, this.Height - 2 * this.m_iBorderWidth);
 					if ( this.Width > 2 * (this.m_iBorderWidth + this.m_iPadding) && this.Height > 2 * (this.m_iBorderWidth + this.m_iPadding) )
 					{
 						Rectangle oRectitangle = new Rectangle(this.m_iBorderWidth + this.m_iPadding , this.m_iBorderWidth + this.m_iPadding, this.Width - 2 * (this.m_iBorderWidth + this.m_iPadding), this.Height - 2 * (this.m_iBorderWidth + this.m_iPadding));
@@ -471,7 +473,7 @@ namespace Ralrozo.Win.Update
 							if ( oRectitangle.Width >= oTextSize.Width && oRectitangle.Height >= oTextSize.Height )
 							{
 								oDrawPoint = new PointF((oRectitangle.Left + (oRectitangle.Width - oTextSize.Width)/2), oRectitangle.Top + (oRectitangle.Height - oTextSize.Height)/2);
-								oGraphics.DrawString(this.Text, this.Font, new SolidBrush(this.ForeColor),oDrawPoint);
+								using (SolidBrush oTextBrush = new SolidBrush(this.ForeColor)) oGraphics.DrawString(this.Text, this.Font, oTextBrush,oDrawPoint);
 							}
 						}
 						switch( this.m_oGradientStyle )
@@ -503,18 +505,20 @@ namespace Ralrozo.Win.Update
 								oRegion.Union(oRectitangle2);
 							}
 						}
-						oRegion.Intersect (new Rectangle(this.m_iBorderWidth + this.m_iPadding , this.m_iBorderWidth + this.m_iPadding , (this.Width - 2 * ( this.m_iBorderWidth + this.m_iPadding )) * this.m_iValue / (this.m_iMaximum - this.m_iMinimum) ,(this.Width - (this.m_iBorderWidth + this.m_iPadding))));
+						oRegion.Intersect (new Rectangle(this.m_iBorderWidth + this.m_iPadding , this.m_iBorderWidth + this.m_iPadding , (this.m_iMaximum > this.m_iMinimum ? (this.Width - 2 * ( this.m_iBorderWidth + this.m_iPadding )) * (this.m_iValue - this.m_iMinimum) / (this.m_iMaximum - this.m_iMinimum) : 0) ,(this.Width - (this.m_iBorderWidth + this.m_iPadding))));
 						oGraphics.Clip = oRegion;
 						oBrush.WrapMode = WrapMode.TileFlipX;
 
 						oGraphics.FillRectangle(oBrush, oRectitangle);
 						if ( this.m_oImage != null && this.m_oImage.Width > 0)
-							oGraphics.FillRectangle(new TextureBrush(this.m_oImage,WrapMode.Tile), oRectitangle);
+							using (TextureBrush oImageBrush = new TextureBrush(this.m_oImage,WrapMode.Tile)) oGraphics.FillRectangle(oImageBrush, oRectitangle);
 						if ( oDrawPoint.X >= 0 )
-							oGraphics.DrawString(this.Text,this.Font, new SolidBrush(this.m_oHighLightColor),oDrawPoint);
+							using (SolidBrush oHighLightBrush = new SolidBrush(this.m_oHighLightColor)) oGraphics.DrawString(this.Text,this.Font, oHighLightBrush,oDrawPoint);
+						oBrush.Dispose ();
+						oRegion.Dispose ();
 					}
-					oGraphics.Dispose ();
 				}
+				oGraphics.Dispose ();
 			}
 			e.Graphics.DrawImage(this.m_oBufferBmp,0,0);
 		}

@@ -285,7 +285,7 @@ namespace Ralrozo.Win.Update {
                 oRequest.CookieContainer = new CookieContainer();
                 if (m_oCookie != null && m_oCookie.Count > 0) {
                     for (int i = 0; i < m_oCookie.Count; i++)
-                        oRequest.CookieContainer.Add(new Cookie(m_oCookie.Keys[i], m_oCookie[i]));
+                        oRequest.CookieContainer.Add(m_oUri, new Cookie(m_oCookie.Keys[i], m_oCookie[i]));
                 }
 
                 // A body is written only for POST with at least one value. Any other method sends
@@ -352,6 +352,9 @@ namespace Ralrozo.Win.Update {
                 // Every exception, including ones thrown by event handlers, ends here. With no
                 // Exception handler attached it is silently dropped.
                 OnException(new ThreadExceptionEventArgs(exception));
+                // An error status comes with a response of its own, which is released here.
+                WebException oWebException = exception as WebException;
+                if (oWebException != null && oWebException.Response != null) oWebException.Response.Close();
             }
             finally {
                 // The response is closed before the callback runs, so the callback must not read

@@ -27,8 +27,8 @@ namespace Ralrozo.Utility.DatabaseEx
 		//上次执行的状态
  		private bool m_bExecResult = true;
 		/// <summary>
-		/// Only a connection built here from a connection string is owned. Close and Dispose close
-		/// and dispose the connection only when this flag is set.
+		/// Only a connection built here, with or without a connection string, is owned. Close and
+		/// Dispose close and dispose the connection only when this flag is set.
 		/// </summary>
 		private bool m_bIsConnectionOwner = false;
 		///计数器
@@ -54,7 +54,7 @@ namespace Ralrozo.Utility.DatabaseEx
 		{
 			m_sConnectionString = "";
 			m_oConn = new OdbcConnection();
-			m_bIsConnectionOwner = false;
+			m_bIsConnectionOwner = true;
 			// Every Exec method reuses this one command, so its CommandText, CommandType,
 			// Parameters and Transaction carry over from call to call.
 			m_oCmd = m_oConn.CreateCommand();
@@ -348,9 +348,16 @@ namespace Ralrozo.Utility.DatabaseEx
 				else
 				{
 					//没有错误的话那么就正常提交数据库的更改
-					m_oTrans.Commit();
+					try
+					{
+						m_oTrans.Commit();
 
-					bResult = true;
+						bResult = true;
+					}
+					catch (Exception e)
+					{
+						StoreException(e);
+					}
 				}//else
 
 
@@ -731,10 +738,8 @@ namespace Ralrozo.Utility.DatabaseEx
 			m_oCmd.CommandText = commandText;
 
 			if(m_oAdpt == null)
-			{
                m_oAdpt = new OdbcDataAdapter();
-				m_oAdpt.SelectCommand = m_oCmd;
-			}
+			m_oAdpt.SelectCommand = m_oCmd;
 			
 			DataTable[] dataTables;
 

@@ -88,9 +88,8 @@ namespace Ralrozo.Utility.DatabaseEx
 		{
 			m_sConnectionString = "";
 			m_oConn = new OracleConnection();
-			// The connection is created here but not marked as owned, so Close never closes it and
-			// Dispose never disposes it.
-			m_bIsConnectionOwner = false;
+			// The connection is created here and owned, so Close closes it and Dispose disposes it.
+			m_bIsConnectionOwner = true;
 			m_oCmd = m_oConn.CreateCommand();
 		}
 
@@ -102,7 +101,7 @@ namespace Ralrozo.Utility.DatabaseEx
 		{
 			m_sConnectionString = connectionString;
 			m_oConn = new OracleConnection(m_sConnectionString);
-			// Only this constructor takes ownership, so Close closes and Dispose disposes the
+			// This constructor takes ownership, so Close closes and Dispose disposes the
 			// connection built from the string.
 			m_bIsConnectionOwner = true;
 			m_oCmd = m_oConn.CreateCommand();
@@ -357,8 +356,15 @@ namespace Ralrozo.Utility.DatabaseEx
 				else
 				{
 					// 提交事务操作
-					m_oTrans.Commit();	
-					bResult = true;
+					try
+					{
+						m_oTrans.Commit();	
+						bResult = true;
+					}
+					catch(Exception e)
+					{
+						StoreException(e);
+					}
 				}
 
 				// 结束事务,事务对象无效
@@ -703,10 +709,8 @@ namespace Ralrozo.Utility.DatabaseEx
 		{
 			m_oCmd.CommandText = commandText;
 			if(m_oAdpt == null)
-			{
 				m_oAdpt = new OracleDataAdapter();
-				m_oAdpt.SelectCommand = m_oCmd;
-			}
+			m_oAdpt.SelectCommand = m_oCmd;
 			DataTable[] result;
 			try
 			{

@@ -88,9 +88,8 @@ namespace Ralrozo.Utility.DatabaseEx
 		{
 			m_sConnectionString = "";
 			m_oConn = new SqlConnection();
-			// The connection is created here but not owned, so Close does not close it and Dispose
-			// does not dispose it.
-			m_bIsConnectionOwner = false;
+			// The connection is created here and owned, so Close closes it and Dispose disposes it.
+			m_bIsConnectionOwner = true;
 			m_oCmd = m_oConn.CreateCommand();
 		}
 
@@ -102,8 +101,7 @@ namespace Ralrozo.Utility.DatabaseEx
 		{
 			m_sConnectionString = connectionString;
 			m_oConn = new SqlConnection(m_sConnectionString);
-			// Only this constructor owns its connection, so Close closes it and Dispose disposes
-			// it.
+			// This constructor owns its connection, so Close closes it and Dispose disposes it.
 			m_bIsConnectionOwner = true;
 			m_oCmd = m_oConn.CreateCommand();
 		}
@@ -353,8 +351,15 @@ namespace Ralrozo.Utility.DatabaseEx
 				else
 				{
 					// 提交事务操作
-					m_oTrans.Commit();	
-					bResult = true;
+					try
+					{
+						m_oTrans.Commit();	
+						bResult = true;
+					}
+					catch(Exception e)
+					{
+						StoreException(e);
+					}
 				}
 
 				// 结束事务,事务对象无效
@@ -698,10 +703,8 @@ namespace Ralrozo.Utility.DatabaseEx
 		{
 			m_oCmd.CommandText = commandText;
 			if(m_oAdpt == null)
-			{
 				m_oAdpt = new SqlDataAdapter();
-				m_oAdpt.SelectCommand = m_oCmd;
-			}
+			m_oAdpt.SelectCommand = m_oCmd;
 			DataTable[] result;
 			try
 			{

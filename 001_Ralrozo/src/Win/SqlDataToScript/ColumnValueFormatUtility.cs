@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Ralrozo.Win.SqlDataToScript
 {
@@ -19,16 +20,18 @@ namespace Ralrozo.Win.SqlDataToScript
 		/// <returns>转换为可以直接拼接到 SQL 里面的字段值，比如字符串值变为 'value'</returns>
 		public static string FormatSqlValue( object columnValue )
 		{
-			// DBNull becomes the bare keyword null; a C# null is not matched here and reaches
-			// ToString below, which throws.
+			// DBNull becomes the bare keyword null; a C# null is not matched here and becomes an
+			// empty string literal below.
 			if( columnValue == System.DBNull.Value )
 				return "null";
 			else if( columnValue is bool )
 				return Convert.ToInt32( columnValue ).ToString();
 			else if( columnValue is DateTime )
-				return "'" + ( ( DateTime ) columnValue ).ToString( "yyyy-MM-dd HH:mm:ss" ) + "'";
+				return "'" + ( ( DateTime ) columnValue ).ToString( "yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture ) + "'";
+			else if( columnValue is byte[] )
+				return "0x" + BitConverter.ToString( ( byte[] ) columnValue ).Replace( "-", "" );
 			else
-				return "'" + columnValue.ToString().Replace( "'", "''" ) + "'";
+				return "'" + Convert.ToString( columnValue, CultureInfo.InvariantCulture ).Replace( "'", "''" ) + "'";
 			
 		}
 

@@ -612,6 +612,7 @@ namespace Ralrozo.Win.SqlDataToScript
 			{
 				m_oApplicationMessage = null;
 				this.TreeMain.Nodes.Clear();
+				m_oSelectedTableNode = null;
 				string sConnectString = m_oFormLogin.ConnectionString;
 				// Any earlier connection is released before a new one replaces it.
 				if (m_oDBExec != null)
@@ -624,6 +625,7 @@ namespace Ralrozo.Win.SqlDataToScript
 				{
 					MessageBox.Show(this, "连接数据库失败：" + m_oDBExec.LastException.Message);
 					m_oDBExec.Dispose();
+					m_oDBExec = null;
 					this.StatusMain.Panels[0].Text = "连接数据库失败！";
 				}
 				else
@@ -693,7 +695,9 @@ namespace Ralrozo.Win.SqlDataToScript
 		/// </summary>
 		public void MakeScript()
 		{
-			if (m_oSelectedTableNode != null)
+			// A run that is still going (tree clicks and F5 reach here through DoEvents) is not
+			// entered again.
+			if (m_oSelectedTableNode != null && !m_bProcessing)
 			{
 				m_oApplicationMessage = null;
 
@@ -775,6 +779,7 @@ namespace Ralrozo.Win.SqlDataToScript
 						string strColumnValues = "";	// 顺序的列值
 						string strInsertCommand = "";
 						m_bProcessing = true;
+						m_bCanceledProcess = false;
 						int cFields = dbReader.FieldCount;	// 字段的数量
 						StringBuilder sbSqlScript = new StringBuilder();
 
@@ -882,8 +887,8 @@ namespace Ralrozo.Win.SqlDataToScript
 		private void TreeMain_AfterSelect(object sender, TreeViewEventArgs e)
 		{
 			// Only third-level nodes (server, then database, then table) are tables. Selecting the
-			// server or a database node does nothing.
-			if (e.Node.Parent != null && e.Node.Parent.Parent != null)
+			// server or a database node, or any node while a script is being generated, does nothing.
+			if (!m_bProcessing && e.Node.Parent != null && e.Node.Parent.Parent != null)
 			{
 				m_oSelectedTableNode = e.Node;
 				if (m_oScriptOption.MakeScript == MakeScriptEnum.MakeWhenSelectTable)
@@ -929,7 +934,8 @@ namespace Ralrozo.Win.SqlDataToScript
 
 		/// <summary>
 		/// Runs on a thread-pool thread, so the network call does not block the UI. Every path ends
-		/// by re-enabling the menu item.
+		/// by re-enabling the menu item. Message boxes and the menu item are handled on the form's
+		/// thread.
 		/// </summary>
 		private void TimerCallBack(object state)
 		{
@@ -947,14 +953,14 @@ namespace Ralrozo.Win.SqlDataToScript
 						string strMsg = "检测到新版本：\r\n\r\n\t版 本 号：" + oUpdateInfo.Version.ToString(3) + "\r\n\t文件大小：" + 
 							(oUpdateInfo.Size / 1024d).ToString("0.0 KB") 
 							+ "\r\n\t发布时间：" + oUpdateInfo.PublishDate.ToString("yyyy-MM-dd") + "\r\n\r\n点击“确定”立即下载新版本！";
-						if (MessageBox.Show(this, strMsg, "下载新版本", MessageBoxButtons.OKCancel) == DialogResult.OK)
+						if (pShowMessage(strMsg, "下载新版本", MessageBoxButtons.OKCancel) == DialogResult.OK)
 							pStartProcess(oUpdateInfo.DownloadUrl);
 					}
 					else
-						MessageBox.Show(this, "您所使用的 " + this.Text + " 已是最新版本！");
+						pShowMessage("您所使用的 " + this.Text + " 已是最新版本！", "", MessageBoxButtons.OK);
 				}
 				else
-					MessageBox.Show(this, "未能从服务器检索到该软件的版本信息！");
+					pShowMessage("未能从服务器检索到该软件的版本信息！", "", MessageBoxButtons.OK);
 			}
 			catch (WebException e)
 			{
@@ -969,14 +975,24 @@ namespace Ralrozo.Win.SqlDataToScript
 					}
 					catch{}
 				}
-				MessageBox.Show(this, "获取新版本信息失败：\r\n    " + e.Message);
+				pShowMessage("获取新版本信息失败：\r\n    " + e.Message, "", MessageBoxButtons.OK);
 			}
 			catch
 			{
-				MessageBox.Show(this, "获取新版本信息失败，请检查你的网络连接是否正常！");
+				pShowMessage("获取新版本信息失败，请检查你的网络连接是否正常！", "", MessageBoxButtons.OK);
 				
 			}
-			(state as MenuItem).Enabled = true;
+			this.Invoke(new MethodInvoker(delegate { (state as MenuItem).Enabled = true; }));
+		}
+
+		/// <summary>
+		/// Shows a message box owned by the form on the form's thread.
+		/// </summary>
+		private DialogResult pShowMessage(string text, string caption, MessageBoxButtons buttons)
+		{
+			if (this.InvokeRequired)
+				return (DialogResult)this.Invoke(new Func<string, string, MessageBoxButtons, DialogResult>(pShowMessage), new object[]{text, caption, buttons});
+			return MessageBox.Show(this, text, caption, buttons);
 		}
 		
 		/// <summary>
@@ -1177,7 +1193,7 @@ namespace Ralrozo.Win.SqlDataToScript
 		private void FormMain_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
 			// Any key other than Esc sets the flag back to false, so only an Esc pressed last
-			// before a 250-row checkpoint cancels.
+			// before a 250-row checkpoint cancels. Each run clears it when it starts.
 			m_bCanceledProcess = e.KeyCode == Keys.Escape;
 		}
 

@@ -89,6 +89,7 @@ namespace Ralrozo.Win.SqlDataToScript
             // 
             // PnlBottoms
             // 
+            this.PnlBottoms.CausesValidation = false;
             this.PnlBottoms.Controls.Add(this.BtnCancel);
             this.PnlBottoms.Controls.Add(this.BtnOK);
             this.PnlBottoms.Dock = System.Windows.Forms.DockStyle.Bottom;
@@ -99,6 +100,7 @@ namespace Ralrozo.Win.SqlDataToScript
             // 
             // BtnCancel
             // 
+            this.BtnCancel.CausesValidation = false;
             this.BtnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.BtnCancel.Location = new System.Drawing.Point(172, 7);
             this.BtnCancel.Name = "BtnCancel";

@@ -149,7 +149,7 @@ namespace Ralrozo.Win.SqlDataToScript
 
 		//计算行号信息
 		private void pSetLineNumberWidth(Graphics g){
-			m_oLineNumberInfo.FontHeight = this.RichTextBoxMain.Font.Height + 2;
+			m_oLineNumberInfo.FontHeight = this.RichTextBoxMain.Font.Height;
 			//根据垂直滚动条的位置计算首行下标
 			Point p				= new Point(0,(int)(g.VisibleClipBounds.Y + m_oLineNumberInfo.FontHeight/3));
 			m_oLineNumberInfo.FirstIndex	= RichTextBoxMain.GetCharIndexFromPosition(p);

@@ -72,13 +72,11 @@ namespace Ralrozo.Win.SqlDataToScript {
 
          var request = WebRequest.Create("http://www.software-updates.example/SoftwareUpdate.aspx?s=" + appName) as HttpWebRequest;
          request.UserAgent = "RalroZo Software Update";
-         var response = request.GetResponse();
-
-         if(request.HaveResponse) {
-            StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding("gb2312"));
-            responseContent = reader.ReadToEnd();
-            reader.Close();
-            response.Close();
+         using(var response = request.GetResponse()) {
+            if(request.HaveResponse) {
+               using(StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding("gb2312")))
+                  responseContent = reader.ReadToEnd();
+            }
          }
 
          var match = m_oRegEx.Match(responseContent);
