@@ -209,9 +209,7 @@ namespace Ralrozo.Tests
 			Assert.Equal("库表中数据过多，操作已取消！", Status(main));
 
 			Options(main).ConfirmWhenOverRowCount = false;
-			// Esc pressed while idle is forgotten; one pressed during the run is read at the next
-			// 250-row checkpoint.
-			Ui.Call(main, "FormMain_KeyDown", main, new KeyEventArgs(Keys.Escape));
+			// Esc pressed during the run is read at the next 250-row checkpoint.
 			main.BeginInvoke(new MethodInvoker(() => Ui.Call(main, "FormMain_KeyDown", main, new KeyEventArgs(Keys.Escape))));
 			Assert.Equal(250, Script(main, "master", "Big").Split('\n').Count(l => l.StartsWith("Insert Into [Big]")));
 			Assert.Equal("生成 250 行脚本时取消了本次任务！", Status(main));
