@@ -35,7 +35,7 @@ namespace Ralrozo.Tests
 			ScriptOptions options = new ScriptOptions();
 			using (FormOptions form = new FormOptions { ScriptOption = options })
 			{
-				Ui.Get<RadioButton>(form, "radioButton1").Checked = true;
+				Ui.Get<RadioButton>(form, "RdoMakeWhenRefresh").Checked = true;
 				Ui.Get<CheckBox>(form, "CbxHasDelete").Checked = true;
 				Ui.Get<CheckBox>(form, "CbxDeleteWithWhere").Checked = true;
 				Ui.Get<CheckBox>(form, "CbxHasConfirm").Checked = false;

@@ -139,7 +139,7 @@ namespace Ralrozo.Win.SqlDataToScript
             this.RdoSqlServer.Size = new System.Drawing.Size(136, 24);
             this.RdoSqlServer.TabIndex = 4;
             this.RdoSqlServer.Text = "SQL SERVER身份认证";
-            this.RdoSqlServer.CheckedChanged += new System.EventHandler(this.radioButton2_CheckedChanged);
+            this.RdoSqlServer.CheckedChanged += new System.EventHandler(this.RdoSqlServer_CheckedChanged);
             // 
             // PnlLogin
             // 
@@ -249,7 +249,7 @@ namespace Ralrozo.Win.SqlDataToScript
         #endregion
 
         #region events
-        private void radioButton2_CheckedChanged(object sender, System.EventArgs e)
+        private void RdoSqlServer_CheckedChanged(object sender, System.EventArgs e)
         {
             // Only RdoSqlServer raises this, both when checked and when unchecked, so the panel
             // follows its state.

@@ -14,7 +14,7 @@ namespace Ralrozo.Win.SqlDataToScript
         private System.Windows.Forms.Button BtnOK;
         private System.Windows.Forms.Button BtnCancel;
         private System.Windows.Forms.RadioButton RdoMakeWhenSelect;
-        private System.Windows.Forms.RadioButton radioButton1;
+        private System.Windows.Forms.RadioButton RdoMakeWhenRefresh;
         private System.Windows.Forms.GroupBox GroupWhereOption;
         private System.Windows.Forms.Panel PnlTab1Fill;
         private System.Windows.Forms.CheckBox CbxHasDelete;
@@ -76,7 +76,7 @@ namespace Ralrozo.Win.SqlDataToScript
             this.CbxDeleteWithWhere = new System.Windows.Forms.CheckBox();
             this.CbxHasDelete = new System.Windows.Forms.CheckBox();
             this.GroupMakeOption = new System.Windows.Forms.GroupBox();
-            this.radioButton1 = new System.Windows.Forms.RadioButton();
+            this.RdoMakeWhenRefresh = new System.Windows.Forms.RadioButton();
             this.RdoMakeWhenSelect = new System.Windows.Forms.RadioButton();
             this.PnlBottoms.SuspendLayout();
             this.TabMain.SuspendLayout();
@@ -232,7 +232,7 @@ namespace Ralrozo.Win.SqlDataToScript
             // 
             // GroupMakeOption
             // 
-            this.GroupMakeOption.Controls.Add(this.radioButton1);
+            this.GroupMakeOption.Controls.Add(this.RdoMakeWhenRefresh);
             this.GroupMakeOption.Controls.Add(this.RdoMakeWhenSelect);
             this.GroupMakeOption.Dock = System.Windows.Forms.DockStyle.Top;
             this.GroupMakeOption.Location = new System.Drawing.Point(0, 0);
@@ -242,13 +242,13 @@ namespace Ralrozo.Win.SqlDataToScript
             this.GroupMakeOption.TabStop = false;
             this.GroupMakeOption.Text = "脚本生成";
             // 
-            // radioButton1
+            // RdoMakeWhenRefresh
             // 
-            this.radioButton1.Location = new System.Drawing.Point(24, 48);
-            this.radioButton1.Name = "radioButton1";
-            this.radioButton1.Size = new System.Drawing.Size(272, 24);
-            this.radioButton1.TabIndex = 1;
-            this.radioButton1.Text = "手动刷新时生成";
+            this.RdoMakeWhenRefresh.Location = new System.Drawing.Point(24, 48);
+            this.RdoMakeWhenRefresh.Name = "RdoMakeWhenRefresh";
+            this.RdoMakeWhenRefresh.Size = new System.Drawing.Size(272, 24);
+            this.RdoMakeWhenRefresh.TabIndex = 1;
+            this.RdoMakeWhenRefresh.Text = "手动刷新时生成";
             // 
             // RdoMakeWhenSelect
             // 
@@ -316,7 +316,7 @@ namespace Ralrozo.Win.SqlDataToScript
 
         private void pSetOptions(){
             if (m_oScriptOption != null){
-                // radioButton1 is the only other choice in the group, so anything but
+                // RdoMakeWhenRefresh is the only other choice in the group, so anything but
                 // RdoMakeWhenSelect means MakeWhenRefresh.
                 m_oScriptOption.MakeScript                 = RdoMakeWhenSelect.Checked ? MakeScriptEnum.MakeWhenSelectTable : MakeScriptEnum.MakeWhenRefresh;
                 m_oScriptOption.HasDeleteCommand           = CbxHasDelete.Checked;
