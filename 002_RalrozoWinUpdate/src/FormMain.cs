@@ -11,10 +11,10 @@ namespace Ralrozo.Win.Update
 	{
 		#region 域
 		private System.Windows.Forms.StatusBar StatusMain;
-		private Ralrozo.Win.Update.ProgressBarEx ProgrecessBarMain;
+		private Ralrozo.Win.Update.ProgressBarEx ProgressBarMain;
 		private System.ComponentModel.Container components = null;
 		private Thread m_oThread;
-		private WebSnapHelper m_oWebSnaperHelper;
+		private WebSnapHelper m_oWebSnapHelper;
 		private long m_iContentLength;
 		private long m_iDownloadedLength;
 		private string m_sParamProcessName;
@@ -59,13 +59,13 @@ namespace Ralrozo.Win.Update
 						&& m_sParamDownloadUrl.Length > 0 )
 					{
 						m_sTmpFilePath = Path.Combine(Application.StartupPath,"Buffer.tmp");
-						m_oWebSnaperHelper = new WebSnapHelper(m_sParamDownloadUrl);
-						m_oWebSnaperHelper.DataArrive += new DataArriveEventHandler(WebSnaperHelper_DataArrive);
-						m_oWebSnaperHelper.DataComplete += new EventHandler(WebSnaperHelper_DataComplete);
-						m_oWebSnaperHelper.Exception += new ThreadExceptionEventHandler(WebSnaperHelper_Exception);
-						m_oWebSnaperHelper.WebResponded +=new WebRespondedEventHander(WebSnaperHelper_WebResponded);
+						m_oWebSnapHelper = new WebSnapHelper(m_sParamDownloadUrl);
+						m_oWebSnapHelper.DataArrive += new DataArriveEventHandler(WebSnapHelper_DataArrive);
+						m_oWebSnapHelper.DataComplete += new EventHandler(WebSnapHelper_DataComplete);
+						m_oWebSnapHelper.Exception += new ThreadExceptionEventHandler(WebSnapHelper_Exception);
+						m_oWebSnapHelper.WebResponded +=new WebRespondedEventHander(WebSnapHelper_WebResponded);
 
-						m_oThread = new Thread(new ThreadStart(m_oWebSnaperHelper.Snap));
+						m_oThread = new Thread(new ThreadStart(m_oWebSnapHelper.Snap));
 						m_oThread.IsBackground = true;
 						this.StatusMain.Text = "正在等待服务器响应...";
 						m_oThread.Start();
@@ -108,7 +108,7 @@ namespace Ralrozo.Win.Update
 		{
 			ResourceManager resources = new ResourceManager(typeof(FormMain));
 			this.StatusMain = new System.Windows.Forms.StatusBar();
-			this.ProgrecessBarMain = new Ralrozo.Win.Update.ProgressBarEx();
+			this.ProgressBarMain = new Ralrozo.Win.Update.ProgressBarEx();
 			this.SuspendLayout();
 			// 
 			// StatusMain
@@ -118,20 +118,20 @@ namespace Ralrozo.Win.Update
 			this.StatusMain.Size = new System.Drawing.Size(292, 22);
 			this.StatusMain.TabIndex = 0;
 			// 
-			// ProgrecessBarMain
+			// ProgressBarMain
 			// 
-			this.ProgrecessBarMain.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
-			this.ProgrecessBarMain.Location = new System.Drawing.Point(16, 12);
-			this.ProgrecessBarMain.Name = "ProgrecessBarMain";
-			this.ProgrecessBarMain.StepDistance = 0;
-			this.ProgrecessBarMain.Size = new System.Drawing.Size(260, 23);
-			this.ProgrecessBarMain.TabIndex = 1;
+			this.ProgressBarMain.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+			this.ProgressBarMain.Location = new System.Drawing.Point(16, 12);
+			this.ProgressBarMain.Name = "ProgressBarMain";
+			this.ProgressBarMain.StepDistance = 0;
+			this.ProgressBarMain.Size = new System.Drawing.Size(260, 23);
+			this.ProgressBarMain.TabIndex = 1;
 			// 
 			// FormMain
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(6, 14);
 			this.ClientSize = new System.Drawing.Size(292, 64);
-			this.Controls.Add(this.ProgrecessBarMain);
+			this.Controls.Add(this.ProgressBarMain);
 			this.Controls.Add(this.StatusMain);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
 			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
@@ -143,11 +143,11 @@ namespace Ralrozo.Win.Update
 		#endregion
 
 		#region 事件响应
-		private void WebSnaperHelper_DataArrive(object sender, byte[] e)
+		private void WebSnapHelper_DataArrive(object sender, byte[] e)
 		{
 			if ( this.StatusMain.InvokeRequired )
 			{
-				this.StatusMain.Invoke(new DataArriveEventHandler(WebSnaperHelper_DataArrive), new object[]{sender, e});
+				this.StatusMain.Invoke(new DataArriveEventHandler(WebSnapHelper_DataArrive), new object[]{sender, e});
 			}
 			else
 			{
@@ -162,17 +162,17 @@ namespace Ralrozo.Win.Update
 				StatusMain.Text = "正在下载更新(" + (m_iDownloadedLength / 1024).ToString("0.#") + (m_iContentLength > 0 ? "/" + (m_iContentLength / 1024).ToString("0.#") : "") + " KB)...";
 				if ( m_iContentLength > 0 )
 				{
-					ProgrecessBarMain.Value = Math.Min(ProgrecessBarMain.Maximum, Convert.ToInt32(m_iDownloadedLength * 100 / m_iContentLength));
-					ProgrecessBarMain.Text = ProgrecessBarMain.Value.ToString() + "%";
+					ProgressBarMain.Value = Math.Min(ProgressBarMain.Maximum, Convert.ToInt32(m_iDownloadedLength * 100 / m_iContentLength));
+					ProgressBarMain.Text = ProgressBarMain.Value.ToString() + "%";
 				}
 			}
 		}
 
-		private void WebSnaperHelper_DataComplete(object sender, EventArgs e)
+		private void WebSnapHelper_DataComplete(object sender, EventArgs e)
 		{
 			if ( this.StatusMain.InvokeRequired )
 			{
-				this.StatusMain.Invoke(new EventHandler(WebSnaperHelper_DataComplete), new object[]{sender, e});
+				this.StatusMain.Invoke(new EventHandler(WebSnapHelper_DataComplete), new object[]{sender, e});
 			}
 			else
 			{
@@ -224,7 +224,7 @@ namespace Ralrozo.Win.Update
 			}
 		}
 
-		private void WebSnaperHelper_WebResponded(object sender, WebResponse e)
+		private void WebSnapHelper_WebResponded(object sender, WebResponse e)
 		{
 			try
 			{
@@ -236,11 +236,11 @@ namespace Ralrozo.Win.Update
 			}
 		}
 
-		private void WebSnaperHelper_Exception(object sender, System.Threading.ThreadExceptionEventArgs e)
+		private void WebSnapHelper_Exception(object sender, System.Threading.ThreadExceptionEventArgs e)
 		{
 			if ( this.InvokeRequired )
 			{
-				this.Invoke(new ThreadExceptionEventHandler(WebSnaperHelper_Exception), new object[]{sender, e});
+				this.Invoke(new ThreadExceptionEventHandler(WebSnapHelper_Exception), new object[]{sender, e});
 			}
 			else
 			{
