@@ -339,9 +339,9 @@ namespace Ralrozo.Tests
 			Ui.Raise(main, "EditorMMCut_Click");
 			Assert.Equal("", editor.Text);
 			Ui.Raise(main, "EditorCtxMenu_Popup");
-			Assert.True(Ui.Get<MenuItem>(main, "EditorMMPast").Enabled);
-			Ui.Raise(main, "EditorMMPast_Click");
-			Ui.Raise(main, "EditorMMPast_Click");
+			Assert.True(Ui.Get<MenuItem>(main, "EditorMMPaste").Enabled);
+			Ui.Raise(main, "EditorMMPaste_Click");
+			Ui.Raise(main, "EditorMMPaste_Click");
 			Assert.Equal("Insert Into [T] ([a]) Values('1')Insert Into [T] ([a]) Values('1')", editor.Text);
 		}
 	}

@@ -71,7 +71,7 @@ namespace Ralrozo.Win.SqlDataToScript
 		private System.Windows.Forms.ContextMenu EditorCtxMenu;
 		private System.Windows.Forms.MenuItem EditorMMCut;
 		private System.Windows.Forms.MenuItem EditorMMCopy;
-		private System.Windows.Forms.MenuItem EditorMMPast;
+		private System.Windows.Forms.MenuItem EditorMMPaste;
 		private System.Windows.Forms.MenuItem menuItem1;
 		private System.Windows.Forms.MenuItem EditorMMSelectAll;
 		private System.Windows.Forms.MenuItem EditorMMDelete;
@@ -174,7 +174,7 @@ namespace Ralrozo.Win.SqlDataToScript
 			this.EditorCtxMenu = new System.Windows.Forms.ContextMenu();
 			this.EditorMMCut = new System.Windows.Forms.MenuItem();
 			this.EditorMMCopy = new System.Windows.Forms.MenuItem();
-			this.EditorMMPast = new System.Windows.Forms.MenuItem();
+			this.EditorMMPaste = new System.Windows.Forms.MenuItem();
 			this.EditorMMDelete = new System.Windows.Forms.MenuItem();
 			this.menuItem1 = new System.Windows.Forms.MenuItem();
 			this.EditorMMSelectAll = new System.Windows.Forms.MenuItem();
@@ -515,7 +515,7 @@ namespace Ralrozo.Win.SqlDataToScript
 			this.EditorCtxMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																						  this.EditorMMCut,
 																						  this.EditorMMCopy,
-																						  this.EditorMMPast,
+																						  this.EditorMMPaste,
 																						  this.EditorMMDelete,
 																						  this.menuItem1,
 																						  this.EditorMMSelectAll});
@@ -537,13 +537,13 @@ namespace Ralrozo.Win.SqlDataToScript
 			this.EditorMMCopy.Text = "复制(&C)";
 			this.EditorMMCopy.Click += new System.EventHandler(this.EditorMMCopy_Click);
 			// 
-			// EditorMMPast
+			// EditorMMPaste
 			// 
-			this.EditorMMPast.Index = 2;
-			this.EditorMMPast.Shortcut = System.Windows.Forms.Shortcut.CtrlV;
-			this.EditorMMPast.ShowShortcut = false;
-			this.EditorMMPast.Text = "粘贴(&P)";
-			this.EditorMMPast.Click += new System.EventHandler(this.EditorMMPast_Click);
+			this.EditorMMPaste.Index = 2;
+			this.EditorMMPaste.Shortcut = System.Windows.Forms.Shortcut.CtrlV;
+			this.EditorMMPaste.ShowShortcut = false;
+			this.EditorMMPaste.Text = "粘贴(&P)";
+			this.EditorMMPaste.Click += new System.EventHandler(this.EditorMMPaste_Click);
 			// 
 			// EditorMMDelete
 			// 
@@ -1222,7 +1222,7 @@ namespace Ralrozo.Win.SqlDataToScript
 			this.NumberedRichText.RichTextBoxMain.Copy();
 		}
 
-		private void EditorMMPast_Click(object sender, System.EventArgs e)
+		private void EditorMMPaste_Click(object sender, System.EventArgs e)
 		{
 			this.NumberedRichText.RichTextBoxMain.Paste(DataFormats.GetFormat(DataFormats.Text));
 		}
@@ -1237,7 +1237,7 @@ namespace Ralrozo.Win.SqlDataToScript
 			this.EditorMMCut.Enabled = this.EditorMMCopy.Enabled 
 				= this.NumberedRichText.RichTextBoxMain.SelectionLength > 0;
 			IDataObject clipboardData = Clipboard.GetDataObject();
-			this.EditorMMPast.Enabled = clipboardData != null 
+			this.EditorMMPaste.Enabled = clipboardData != null 
 				&& clipboardData.GetDataPresent(DataFormats.Text);	
 			this.EditorMMSelectAll.Enabled = this.NumberedRichText.RichTextBoxMain.TextLength > 0;
 		}
