@@ -10,7 +10,7 @@ namespace Ralrozo.Win.SqlDataToScript
 	/// </summary>
 	public class LineNumberInfo{
         /// <summary>
-        /// Line pitch used for both layout and drawing: the font height plus 2 pixels.
+        /// Line pitch used for both layout and drawing: the editor font's height.
         /// </summary>
         public int FontHeight;
         public int FirstIndex;
@@ -165,22 +165,22 @@ namespace Ralrozo.Win.SqlDataToScript
 		//绘制行号
 		private void DrawRichTextBoxLineNumbers(Graphics g){
 			g.Clear(Control.DefaultBackColor);
-			float totalSizeF=0;
+			float lineY=0;
 			int lineNumber=this.m_oLineNumberInfo.FirstLine;
 			//计算总行数
 			int totalFileLines = RichTextBoxMain.GetLineFromCharIndex(Int32.MaxValue)+1;
 
 			//基于首行下标计算首行Y坐标
-			int firstLineIndex = RichTextBoxMain.GetPositionFromCharIndex(this.m_oLineNumberInfo.FirstIndex).Y;
+			int firstLineY = RichTextBoxMain.GetPositionFromCharIndex(this.m_oLineNumberInfo.FirstIndex).Y;
 			//Drawing starts
-			while(totalSizeF < g.VisibleClipBounds.Y + g.VisibleClipBounds.Height){
+			while(lineY < g.VisibleClipBounds.Y + g.VisibleClipBounds.Height){
 				// lineNumber is the 1-based label of line lineNumber-1, so the first label is
 				// drawn one pitch above the first visible line and is usually clipped.
-				totalSizeF = firstLineIndex + 2 + m_oLineNumberInfo.FontHeight*(lineNumber-m_oLineNumberInfo.FirstLine-1);
+				lineY = firstLineY + 2 + m_oLineNumberInfo.FontHeight*(lineNumber-m_oLineNumberInfo.FirstLine-1);
 				// Past the end of the text nothing is drawn, but the loop runs on to the bottom of
 				// the panel.
 				if (lineNumber <= totalFileLines)
-					g.DrawString(lineNumber.ToString().PadLeft(m_oLineNumberInfo.MaxRowNumberLength,' '),this.RichTextBoxMain.Font,Brushes.DarkBlue,2,(int)totalSizeF);
+					g.DrawString(lineNumber.ToString().PadLeft(m_oLineNumberInfo.MaxRowNumberLength,' '),this.RichTextBoxMain.Font,Brushes.DarkBlue,2,lineY);
 				lineNumber++;
 			}
 		}
