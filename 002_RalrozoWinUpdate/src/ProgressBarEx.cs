@@ -462,56 +462,56 @@ namespace Ralrozo.Win.Update
 						using (TextureBrush oBackBrush = new TextureBrush(this.BackgroundImage,WrapMode.TileFlipXY)) oGraphics.FillRectangle(oBackBrush, this.m_iBorderWidth, this.m_iBorderWidth, this.Width - 2 * this.m_iBorderWidth, this.Height - 2 * this.m_iBorderWidth);
 					if ( this.Width > 2 * (this.m_iBorderWidth + this.m_iPadding) && this.Height > 2 * (this.m_iBorderWidth + this.m_iPadding) )
 					{
-						Rectangle oRectitangle = new Rectangle(this.m_iBorderWidth + this.m_iPadding , this.m_iBorderWidth + this.m_iPadding, this.Width - 2 * (this.m_iBorderWidth + this.m_iPadding), this.Height - 2 * (this.m_iBorderWidth + this.m_iPadding));
-						Rectangle oRectitangle2;
+						Rectangle oRectangle = new Rectangle(this.m_iBorderWidth + this.m_iPadding , this.m_iBorderWidth + this.m_iPadding, this.Width - 2 * (this.m_iBorderWidth + this.m_iPadding), this.Height - 2 * (this.m_iBorderWidth + this.m_iPadding));
+						Rectangle oRectangle2;
 						LinearGradientBrush oBrush = null;
 						Region oRegion = null;
 						PointF oDrawPoint = new PointF(-1, -1);
 						if ( this.Text != null && this.Text.Length > 0 )
 						{
 							Size oTextSize = Size.Ceiling(oGraphics.MeasureString(this.Text,this.Font));
-							if ( oRectitangle.Width >= oTextSize.Width && oRectitangle.Height >= oTextSize.Height )
+							if ( oRectangle.Width >= oTextSize.Width && oRectangle.Height >= oTextSize.Height )
 							{
-								oDrawPoint = new PointF((oRectitangle.Left + (oRectitangle.Width - oTextSize.Width)/2), oRectitangle.Top + (oRectitangle.Height - oTextSize.Height)/2);
+								oDrawPoint = new PointF((oRectangle.Left + (oRectangle.Width - oTextSize.Width)/2), oRectangle.Top + (oRectangle.Height - oTextSize.Height)/2);
 								using (SolidBrush oTextBrush = new SolidBrush(this.ForeColor)) oGraphics.DrawString(this.Text, this.Font, oTextBrush,oDrawPoint);
 							}
 						}
 						switch( this.m_oGradientStyle )
 						{
 							case GradientMode.HorizontalCenter:
-								oRectitangle2 = new Rectangle(oRectitangle.Left , oRectitangle.Top, oRectitangle.Width - oRectitangle.Width/2, oRectitangle.Height);
-								oBrush = new LinearGradientBrush(oRectitangle2, this.m_oBeginColor, this.m_oEndColor, LinearGradientMode.Horizontal);
+								oRectangle2 = new Rectangle(oRectangle.Left , oRectangle.Top, oRectangle.Width - oRectangle.Width/2, oRectangle.Height);
+								oBrush = new LinearGradientBrush(oRectangle2, this.m_oBeginColor, this.m_oEndColor, LinearGradientMode.Horizontal);
 								break;
 							case GradientMode.Vertical:
-								oRectitangle2 = oRectitangle;
-								oBrush = new LinearGradientBrush(oRectitangle2, this.m_oBeginColor, this.m_oEndColor, LinearGradientMode.Vertical);
+								oRectangle2 = oRectangle;
+								oBrush = new LinearGradientBrush(oRectangle2, this.m_oBeginColor, this.m_oEndColor, LinearGradientMode.Vertical);
 								break;
 							case GradientMode.VerticalCenter:
-								oRectitangle2 = new Rectangle(oRectitangle.Left , oRectitangle.Top, oRectitangle.Width, oRectitangle.Height - oRectitangle.Height/2);
-								oBrush = new LinearGradientBrush(oRectitangle2, this.m_oBeginColor, this.m_oEndColor, LinearGradientMode.Vertical);
+								oRectangle2 = new Rectangle(oRectangle.Left , oRectangle.Top, oRectangle.Width, oRectangle.Height - oRectangle.Height/2);
+								oBrush = new LinearGradientBrush(oRectangle2, this.m_oBeginColor, this.m_oEndColor, LinearGradientMode.Vertical);
 								break;
 							default:
-								oRectitangle2 = oRectitangle;
-								oBrush = new LinearGradientBrush(oRectitangle2, this.m_oBeginColor, this.m_oEndColor, LinearGradientMode.Horizontal);
+								oRectangle2 = oRectangle;
+								oBrush = new LinearGradientBrush(oRectangle2, this.m_oBeginColor, this.m_oEndColor, LinearGradientMode.Horizontal);
 								break;
 						}
 						oRegion = new Region();
 						if (this.m_iStepDistance > 0)
 						{
 							oRegion.MakeEmpty();
-							for(int i=0 ; i <= ((oRectitangle.Width -1 )/(this.m_iStepWidth + this.m_iStepDistance)+1); i++)
+							for(int i=0 ; i <= ((oRectangle.Width -1 )/(this.m_iStepWidth + this.m_iStepDistance)+1); i++)
 							{
-								oRectitangle2 = new Rectangle(this.m_iBorderWidth + this.m_iPadding + i * ( this.m_iStepWidth + this.m_iStepDistance), this.m_iBorderWidth + this.m_iPadding, this.m_iStepWidth, this.Height - (m_iBorderWidth + m_iPadding));
-								oRegion.Union(oRectitangle2);
+								oRectangle2 = new Rectangle(this.m_iBorderWidth + this.m_iPadding + i * ( this.m_iStepWidth + this.m_iStepDistance), this.m_iBorderWidth + this.m_iPadding, this.m_iStepWidth, this.Height - (m_iBorderWidth + m_iPadding));
+								oRegion.Union(oRectangle2);
 							}
 						}
 						oRegion.Intersect (new Rectangle(this.m_iBorderWidth + this.m_iPadding , this.m_iBorderWidth + this.m_iPadding , (this.m_iMaximum > this.m_iMinimum ? (this.Width - 2 * ( this.m_iBorderWidth + this.m_iPadding )) * (this.m_iValue - this.m_iMinimum) / (this.m_iMaximum - this.m_iMinimum) : 0) ,(this.Width - (this.m_iBorderWidth + this.m_iPadding))));
 						oGraphics.Clip = oRegion;
 						oBrush.WrapMode = WrapMode.TileFlipX;
 
-						oGraphics.FillRectangle(oBrush, oRectitangle);
+						oGraphics.FillRectangle(oBrush, oRectangle);
 						if ( this.m_oImage != null && this.m_oImage.Width > 0)
-							using (TextureBrush oImageBrush = new TextureBrush(this.m_oImage,WrapMode.Tile)) oGraphics.FillRectangle(oImageBrush, oRectitangle);
+							using (TextureBrush oImageBrush = new TextureBrush(this.m_oImage,WrapMode.Tile)) oGraphics.FillRectangle(oImageBrush, oRectangle);
 						if ( oDrawPoint.X >= 0 )
 							using (SolidBrush oHighLightBrush = new SolidBrush(this.m_oHighLightColor)) oGraphics.DrawString(this.Text,this.Font, oHighLightBrush,oDrawPoint);
 						oBrush.Dispose ();
