@@ -769,7 +769,7 @@ namespace Ralrozo.Win.SqlDataToScript
 					EncodeUtility.TableNameEncode(m_oSelectedTableNode.Text).Replace("'","''") + 
 					"'),'TableHasIdentity')")) == "1";
 
-				IDataReader dbReader = m_oDBExec.ExecReader("Select * from " + 
+				SqlDataReader dbReader = m_oDBExec.ExecReader("Select * from " + 
 					EncodeUtility.TableNameEncode(m_oSelectedTableNode.Text) + sWhere);
 				if (dbReader != null)
 				{
@@ -784,7 +784,7 @@ namespace Ralrozo.Win.SqlDataToScript
 						StringBuilder sbSqlScript = new StringBuilder();
 
 						// 制作SQL脚本
-						if(((SqlDataReader)dbReader).HasRows)
+						if(dbReader.HasRows)
 						{
 							// Builds one template per table with a positional placeholder per
 							// column. For columns a,b,c this gives "Insert Into T (a,b,c)
