@@ -31,7 +31,6 @@ namespace Ralrozo.Win.Update
 			Application.ThreadException += new System.Threading.ThreadExceptionEventHandler(Application_ThreadException);
 			Application.EnableVisualStyles();
 			Application.Run(new FormMain(args));
-			Application.EnableVisualStyles();
 		}
 
 		private static void Application_ThreadException(object sender, ThreadExceptionEventArgs e)
